@@ -177,14 +177,15 @@ namespace KerbalSaveLibrary.Control
             KerbalTreeStructure temp;
             try
             {
-                // This only checks that the new structure has exactly one VESSEL and the old
-                // vessel exists once; nothing is replaced.
+                // The new structure (or the one VESSEL of a FLIGHTSTATE) takes the place of the
+                // old vessel, which must exist once in the world.
                 if (_newVessel.Type == "FLIGHTSTATE")
                 {
-                    var t = _newVessel._kerbalChildren.Where(o => o.Type.Equals("VESSEL")).Single();
+                    _newVessel = _newVessel._kerbalChildren.Where(o => o.Type.Equals("VESSEL")).Single();
                 }
                 var Flight = KerbalSaveWorld._kerbalChildren.Where(o => o.Type == "FLIGHTSTATE").Single();
                 temp = Flight._kerbalChildren.Where(o => o.Properties[0].Value.Equals(_oldVessel.Properties[0].Value)).Single();
+                Flight._kerbalChildren[Flight._kerbalChildren.IndexOf(temp)] = _newVessel;
             }
             catch
             {

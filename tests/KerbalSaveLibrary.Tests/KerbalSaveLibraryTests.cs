@@ -113,6 +113,21 @@ namespace KerbalSaveLibrary.Tests
         }
 
         [Fact]
+        public void ReplaceVessel_PutsTheNewVesselInTheOldOnesPlace_FalseWhenOldIsMissing()
+        {
+            KerbalTreeStructure old = _world.getAllVessels()[0];
+            KerbalTreeStructure edited = ExportAndReadFirstVessel();
+            edited._kerbalChildren[4].Properties[1].Value = "Lander Two";
+            Assert.True(_world.ReplaceVessel(old, edited));
+            Assert.Equal(new[] { "Lander Two", "Station", "Probe" }, _world.getAllVessels().Select(v => v.ToString()));
+
+            KerbalTreeStructure unknown = new KerbalTreeStructure("VESSEL", 3, 0);
+            unknown.Properties.Add(new KerbalProperty("pid", "no-such-pid"));
+            Assert.False(_world.ReplaceVessel(unknown, old));
+            Assert.Equal(new[] { "Lander Two", "Station", "Probe" }, _world.getAllVessels().Select(v => v.ToString()));
+        }
+
+        [Fact]
         public void RandomizeVesselId_RaisesClashingUidsToFreeValuesAndCarriesLinks()
         {
             KerbalTreeStructure vessel = ExportAndReadFirstVessel()._kerbalChildren[4];
@@ -159,6 +174,5 @@ namespace KerbalSaveLibrary.Tests
             vessel.Properties.RemoveAll(p => p.Key == "name");
             Assert.Equal(typeof(KerbalTreeStructure).FullName, vessel.ToString());
         }
-
     }
 }
