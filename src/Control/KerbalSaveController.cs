@@ -1,4 +1,5 @@
 using KerbalSaveLibrary.Data;
+using KerbalSaveLibrary.Model;
 
 namespace KerbalSaveLibrary.Control
 {
@@ -10,15 +11,24 @@ namespace KerbalSaveLibrary.Control
             get { return _savePath; }
             set { _savePath = value; }
         }
+        private KerbalTreeStructure _kerbalSaveWorld;
+        public KerbalTreeStructure KerbalSaveWorld {
+            get { return _kerbalSaveWorld; }
+            set { _kerbalSaveWorld = value; }
+        }
         public bool LoadGame() {
             return LoadGame(_savePath);
         }
-        /// <summary>
-        /// This overload always returns false and never reads the path, so both LoadGame calls
-        /// report failure.
-        /// </summary>
         public bool LoadGame(string path) {
-            return false;
+            try
+            {
+                _kerbalSaveWorld = KerbalCrudeSaveReader.ReadAll(path);
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
             
         }
 

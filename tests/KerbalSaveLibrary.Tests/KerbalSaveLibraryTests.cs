@@ -174,5 +174,15 @@ namespace KerbalSaveLibrary.Tests
             vessel.Properties.RemoveAll(p => p.Key == "name");
             Assert.Equal(typeof(KerbalTreeStructure).FullName, vessel.ToString());
         }
+
+        [Fact]
+        public void LoadGame_ReadsTheSave_FalseForAMissingFile()
+        {
+            KerbalSaveController controller = new KerbalSaveController { SavePath = Sample };
+            Assert.True(controller.LoadGame());
+            Assert.Equal("GAME", controller.KerbalSaveWorld.Type);
+            Assert.Equal("FLIGHTSTATE", controller.KerbalSaveWorld._kerbalChildren[1].Type);
+            Assert.False(controller.LoadGame(Temp("missing.sfs")));
+        }
     }
 }
