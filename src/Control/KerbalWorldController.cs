@@ -44,9 +44,8 @@ namespace KerbalSaveLibrary.Control
         {
             if (KerbalSaveWorld != null)
             {
-                // The vessel list is read from the second top-level child, so this assumes
-                // FLIGHTSTATE is at index 1.
-                var Vessels = KerbalSaveWorld._kerbalChildren[1]._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
+                // The vessel list is read from the FLIGHTSTATE top-level child.
+                var Vessels = KerbalSaveWorld._kerbalChildren.Where(o => o.Type == "FLIGHTSTATE").Single()._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
                 return Vessels;
             }
             return new List<KerbalTreeStructure>();
@@ -76,6 +75,18 @@ namespace KerbalSaveLibrary.Control
                 {
                     vessel.Properties.Remove(p);
                 }
+                // The parts' crew references are left out of a copy of the vessel, so the parts
+                // in the world keep theirs.
+                KerbalTreeStructure bare = new KerbalTreeStructure(vessel.Type, vessel.TreeDepth, vessel.ItemLineStart);
+                bare.Properties = vessel.Properties;
+                foreach (KerbalTreeStructure child in vessel._kerbalChildren)
+                {
+                    KerbalTreeStructure part = new KerbalTreeStructure(child.Type, child.TreeDepth, child.ItemLineStart);
+                    part.Properties = child.Properties.Where(o => !(child.Type.Equals("PART") && o.Key.Equals("crew"))).ToList();
+                    part.AddChildren(child._kerbalChildren);
+                    bare.AddChild(part);
+                }
+                vessel = bare;
             }
             return KerbalCrudeSaveWriter.WriteKerbalSave(vessel, _exportPath);
 
@@ -95,9 +106,8 @@ namespace KerbalSaveLibrary.Control
         public void WriteKerbalSave(string _saveGamePath)
         {
             KerbalCrudeSaveWriter.WriteKerbalSave(KerbalSaveWorld, _saveGamePath);
-            // The world is re-read from the path given to the constructor, not from the path just
-            // written.
-            reload();
+            // The world is re-read from the path just written.
+            KerbalSaveWorld = KerbalCrudeSaveReader.ReadAll(_saveGamePath);
         }
         /// <summary>
         /// remove vessel from current world. 
@@ -255,10 +265,10 @@ namespace KerbalSaveLibrary.Control
                             while (collision)
                             {
                                 // Clashing ids are treated as numbers and raised by one until they
-                                // are free in both the world and earlier replacements. For
+                                // are free in the world, the vessel and earlier replacements. For
                                 // example, 100 becomes 101 if 101 is unused.
                                 ReplacementUID = (Convert.ToDouble(ReplacementUID) + 1.0).ToString();
-                                collision = CheckForCollision(worldReferences, ReplacementUID, replacementUIDS);
+                                collision = CheckForCollision(worldReferences.Concat(vesselReferences).ToList(), ReplacementUID, replacementUIDS);
                             }
                             replacementUIDS.Add(new KeyValuePair<string, string>(vKvp.Value, ReplacementUID));
                         }
@@ -335,6 +345,8 @@ namespace KerbalSaveLibrary.Control
                     }
                 }
             }
+            // Crew references are taken in crew index order, the order their blocks are inserted.
+            allkerbalchildren = allkerbalchildren.OrderBy(o => Convert.ToInt32(o.Value)).ToList();
             int result = allkerbalchildren.Count;
             int count = kerbalchildren.Count;
             {
@@ -370,12 +382,11 @@ namespace KerbalSaveLibrary.Control
                                     {
                                         if (prop.Value.Equals(kProp.Value))
                                         {
-                                            // Each crew reference is rewritten into the new index
-                                            // range. With 4 existing crew and 2 imported, count is
-                                            // 6 and result starts at 2, giving indices 4 and then
-                                            // 5.
-                                            prop.Value=(count - result).ToString();
-                                            result--;
+                                            // Each crew reference is rewritten to its block's new
+                                            // index: the first new index plus its place in index
+                                            // order. With 4 existing crew and parts listing crew 1
+                                            // then 0, count is 6 and result is 2, giving 5 and 4.
+                                            prop.Value=(count - result + allkerbalchildren.IndexOf(prop)).ToString();
                                             break; 
                                         }
                                     }
@@ -384,9 +395,9 @@ namespace KerbalSaveLibrary.Control
                         }
                     }
                 Flight._kerbalChildren.Add(vesselPart);
-                // Children[1] is taken to be FLIGHTSTATE. Success is judged by finding a vessel
-                // whose string form equals the imported one.
-                var temp3 = KerbalSaveWorld._kerbalChildren[1]._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
+                // Success is judged by finding a FLIGHTSTATE vessel whose string form equals the
+                // imported one.
+                var temp3 = Flight._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
                     bool contains = false;
                     foreach (var child in temp3)
                     {

@@ -64,9 +64,9 @@ namespace KerbalSaveLibrary.Data
                             builder.Append(c);
                         }
                     }
-                    string[] parts = builder.ToString().Split('=');
-                    // The line is split on every '=' and only the first two pieces are kept, so
-                    // text after a second '=' is dropped.
+                    string[] parts = builder.ToString().Split(new[] { '=' }, 2);
+                    // The line is split at the first '=' only, so the value keeps any '=' of its
+                    // own.
                     parent.Properties.Add(new KerbalProperty(parts[0].Trim(), parts[1].Trim()));
                 }
                 totalcount = lineCount;
@@ -86,9 +86,14 @@ namespace KerbalSaveLibrary.Data
             StreamReader reader = new StreamReader(filename);
             treeLevelDepth = 0;
             // totalcount and treeLevelDepth are static, so concurrent reads would share them.
-            KerbalTreeStructure root = ReadRecursive(reader, null, 0);
-            reader.Close();
-            return root;
+            try
+            {
+                return ReadRecursive(reader, null, 0);
+            }
+            finally
+            {
+                reader.Close();
+            }
         }
     }
 }

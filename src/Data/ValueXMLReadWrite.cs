@@ -16,10 +16,9 @@ namespace KerbalSaveLibrary.Data
                         select el;
             foreach (var el in elems)
             {
-                // Only the literal key and value tags are cut from the serialized nodes, so XML
-                // escaping stays in the text.
-                string key = el.FirstNode.ToString().Replace("<key>", "").Replace("</key>", "");
-                string value = el.LastNode.ToString().Replace("<value>", "").Replace("</value>", "");
+                // The key is the text of the first child element and the value that of the last.
+                string key = ((XElement)el.FirstNode).Value;
+                string value = ((XElement)el.LastNode).Value;
                 Console.WriteLine(value);
                 // Entries build up across calls, and duplicate keys are kept.
                 xmlValues.Add(new KeyValuePair<string, string>(key, value));

@@ -19,7 +19,7 @@ namespace KerbalSaveLibrary.Tests
 
         private string Temp(string name) => Path.Combine(_temp, name);
 
-        private KerbalTreeStructure Flight => _world.KerbalSaveWorld._kerbalChildren[1];
+        private KerbalTreeStructure Flight => _world.KerbalSaveWorld._kerbalChildren.Single(c => c.Type == "FLIGHTSTATE");
 
         private static string Value(KerbalTreeStructure node, string key) => node.Properties.Single(p => p.Key == key).Value;
 
@@ -42,6 +42,7 @@ namespace KerbalSaveLibrary.Tests
             Assert.Equal("ACTIONGROUPS", actions.Type);
             Assert.Equal(4, actions.TreeDepth);
             Assert.Equal("True, 12.5", Value(actions, "Stage"));
+            Assert.Equal("a = b", Value(root._kerbalChildren[0], "note"));
         }
 
         [Fact]
@@ -65,6 +66,8 @@ namespace KerbalSaveLibrary.Tests
         public void GetAllVessels_ListsTheVessels()
         {
             Assert.Equal(new[] { "Lander One", "Station", "Probe" }, _world.getAllVessels().Select(v => Value(v, "name")));
+            _world.KerbalSaveWorld._kerbalChildren.Insert(0, new KerbalTreeStructure("SCENARIO", 2, 0));
+            Assert.Equal(3, _world.getAllVessels().Count);
         }
 
         [Fact]
@@ -83,6 +86,8 @@ namespace KerbalSaveLibrary.Tests
             Assert.Equal("VESSEL", bare.Type);
             Assert.DoesNotContain(bare.Properties, p => p.Key == "crew");
             Assert.Equal("Station", Value(bare, "name"));
+            Assert.Empty(Values(bare, "crew"));
+            Assert.Equal(new[] { "2", "3" }, Values(vessel, "crew"));
         }
 
         [Fact]
@@ -90,6 +95,9 @@ namespace KerbalSaveLibrary.Tests
         {
             _world.WriteKerbalSave(Temp("world.sfs"));
             Assert.Equal(File.ReadAllText(Sample), File.ReadAllText(Temp("world.sfs")));
+            Assert.True(_world.RemoveVessel(Value(_world.getAllVessels()[2], "pid")));
+            _world.WriteKerbalSave(Temp("world.sfs"));
+            Assert.Equal(2, _world.getAllVessels().Count);
         }
 
         [Fact]
@@ -139,6 +147,16 @@ namespace KerbalSaveLibrary.Tests
             Assert.Empty(uids.Concat(Values(vessel, "dockUid")).Intersect(taken));
             Assert.Equal(3, uids.Distinct().Count());
             Assert.Equal(3, KerbalWorldController.replaceAllNodePropertyValuesByKeyAndValueRecursive(vessel, "rooUid", "104", "7"));
+
+            KerbalTreeStructure pair = new KerbalTreeStructure("VESSEL", 3, 0);
+            foreach (string uid in new[] { "301", "302" })
+            {
+                KerbalTreeStructure part = new KerbalTreeStructure("PART", 4, 0);
+                part.Properties.Add(new KerbalProperty("uid", uid));
+                pair.AddChild(part);
+            }
+            KerbalWorldController.RandomizeVesselId(pair, _world.KerbalSaveWorld);
+            Assert.Equal(new[] { "303", "302" }, Values(pair, "uid"));
         }
 
         [Fact]
@@ -152,6 +170,13 @@ namespace KerbalSaveLibrary.Tests
             Assert.Equal(new[] { "4", "5" }, Values(imported, "crew"));
             Assert.Equal(new[] { "2", "3" }, Values(_world.getAllVessels()[1], "crew"));
             Assert.Equal(new[] { "True, 0", "False, 0", "True, 0" }, imported._kerbalChildren[3].Properties.Select(p => p.Value));
+
+            KerbalTreeStructure swapped = _world.ReadVessel(Temp("export.sfs"));
+            swapped._kerbalChildren[4]._kerbalChildren[0].Properties[3].Value = "1";
+            swapped._kerbalChildren[4]._kerbalChildren[1].Properties[3].Value = "0";
+            _world.KerbalSaveWorld._kerbalChildren.Insert(0, new KerbalTreeStructure("SCENARIO", 2, 0));
+            Assert.True(_world.ImportVessel(swapped));
+            Assert.Equal(new[] { "Bert Kerman", "Ada Kerman" }, Values(_world.getAllVessels()[4], "crew").Select(i => Flight._kerbalChildren[int.Parse(i)].ToString()));
         }
 
         [Fact]
