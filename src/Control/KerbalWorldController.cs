@@ -252,6 +252,7 @@ namespace KerbalSaveLibrary.Control
                 vesselReferences.AddRange(findAllNodePropertyValuesByKeyRecursive(_Vessel, "dockUid"));
 
                 List<KeyValuePair<string, string>> replacementUIDS = new List<KeyValuePair<string, string>>();
+                var takenReferences = worldReferences.Concat(vesselReferences).ToList();
 
                 foreach (var vKvp in vesselReferences)
                 {
@@ -268,7 +269,7 @@ namespace KerbalSaveLibrary.Control
                                 // are free in the world, the vessel and earlier replacements. For
                                 // example, 100 becomes 101 if 101 is unused.
                                 ReplacementUID = (Convert.ToDouble(ReplacementUID) + 1.0).ToString();
-                                collision = CheckForCollision(worldReferences.Concat(vesselReferences).ToList(), ReplacementUID, replacementUIDS);
+                                collision = CheckForCollision(takenReferences, ReplacementUID, replacementUIDS);
                             }
                             replacementUIDS.Add(new KeyValuePair<string, string>(vKvp.Value, ReplacementUID));
                         }
