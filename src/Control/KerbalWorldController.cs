@@ -350,74 +350,63 @@ namespace KerbalSaveLibrary.Control
             allkerbalchildren = allkerbalchildren.OrderBy(o => Convert.ToInt32(o.Value)).ToList();
             int result = allkerbalchildren.Count;
             int count = kerbalchildren.Count;
+            // Crew blocks in the import file are matched by position, and one is inserted
+            // once for each crew reference that equals its index.
+            List<KerbalTreeStructure> tmp= _vessel._kerbalChildren.Where(o => o.Type == "CREW").ToList();
+            for(int i=0;i<tmp.Count; i++)
             {
-
-                    // Crew blocks in the import file are matched by position, and one is inserted
-                    // once for each crew reference that equals its index.
-                    List<KerbalTreeStructure> tmp= _vessel._kerbalChildren.Where(o => o.Type == "CREW").ToList();
-                    for(int i=0;i<tmp.Count; i++)
+                foreach(var prop in allkerbalchildren)
+                {
+                    if (prop.Value.Equals(Convert.ToString(i)))
                     {
-                        foreach(var prop in allkerbalchildren)
-                        {
-                            if (prop.Value.Equals(Convert.ToString(i)))
-                            {
-                                // Imported crew are inserted right after the existing CREW
-                                // entries, so each takes a contiguous index from the old crew
-                                // count upward.
-                                Flight._kerbalChildren.Insert(count, tmp[i]);
-                                count++;
-                            }
-                        }
+                        // Imported crew are inserted right after the existing CREW
+                        // entries, so each takes a contiguous index from the old crew
+                        // count upward.
+                        Flight._kerbalChildren.Insert(count, tmp[i]);
+                        count++;
                     }
-                    var vesselID = vesselPart.Properties[0].Value;
+                }
+            }
+            var vesselID = vesselPart.Properties[0].Value;
 
-                    foreach (var tree in vesselPart._kerbalChildren)
+            foreach (var tree in vesselPart._kerbalChildren)
+            {
+                if(tree.Type.Equals("PART"))
+                {
+                    foreach (var prop in tree.Properties)
                     {
-                        if(tree.Type.Equals("PART"))
+                        if (prop.Key.Equals("crew"))
                         {
-                            foreach (var prop in tree.Properties)
+                            foreach (var kProp in allkerbalchildren)
                             {
-                                if (prop.Key.Equals("crew"))
+                                if (prop.Value.Equals(kProp.Value))
                                 {
-                                    foreach (var kProp in allkerbalchildren)
-                                    {
-                                        if (prop.Value.Equals(kProp.Value))
-                                        {
-                                            // Each crew reference is rewritten to its block's new
-                                            // index: the first new index plus its place in index
-                                            // order. With 4 existing crew and parts listing crew 1
-                                            // then 0, count is 6 and result is 2, giving 5 and 4.
-                                            prop.Value=(count - result + allkerbalchildren.IndexOf(prop)).ToString();
-                                            break; 
-                                        }
-                                    }
+                                    // Each crew reference is rewritten to its block's new
+                                    // index: the first new index plus its place in index
+                                    // order. With 4 existing crew and parts listing crew 1
+                                    // then 0, count is 6 and result is 2, giving 5 and 4.
+                                    prop.Value=(count - result + allkerbalchildren.IndexOf(prop)).ToString();
+                                    break; 
                                 }
                             }
                         }
                     }
-                Flight._kerbalChildren.Add(vesselPart);
-                // Success is judged by finding a FLIGHTSTATE vessel whose string form equals the
-                // imported one.
-                var temp3 = Flight._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
-                    bool contains = false;
-                    foreach (var child in temp3)
-                    {
-                        if (child.ToString().Equals(vesselPart.ToString()))
-                        {
-                            contains = true;
-                            break;
-                        }
-                    }
-                    if (contains)
-                {
-                    return true;
-                }
-                else
-                {
-                    return false;
                 }
             }
-            
+            Flight._kerbalChildren.Add(vesselPart);
+            // Success is judged by finding a FLIGHTSTATE vessel whose string form equals the
+            // imported one.
+            var temp3 = Flight._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
+            bool contains = false;
+            foreach (var child in temp3)
+            {
+                if (child.ToString().Equals(vesselPart.ToString()))
+                {
+                    contains = true;
+                    break;
+                }
+            }
+            return contains;
         }
         /// <summary>
         /// import a vessel into a world with kerbal crew saving in
