@@ -123,14 +123,14 @@ namespace KerbalSaveLibrary.Control
                 // The first property of each child is compared with PID, so every child of
                 // FLIGHTSTATE must have at least one property.
                 if (Flight._kerbalChildren[i].Properties[0].Value.Equals(PID)) {
-                    List<KerbalProperty> allkerbalchildren = new List<KerbalProperty>();
+                    List<KerbalProperty> crewReferences = new List<KerbalProperty>();
                     foreach(KerbalTreeStructure p in Flight._kerbalChildren[i]._kerbalChildren)
                     {
                         if (p.Type.Equals("PART")){
                             foreach (KerbalProperty prop in p.Properties) {
                                 if (prop.Key.Equals("crew"))
                                 {
-                                    allkerbalchildren.Add(prop);
+                                    crewReferences.Add(prop);
                                 }
                             }
                         }
@@ -138,8 +138,8 @@ namespace KerbalSaveLibrary.Control
                     // Crew entries are removed highest index first, so each RemoveAt uses an index
                     // that earlier removals have not shifted. For crew 2 and 5, entry 5 goes
                     // first, then 2.
-                    allkerbalchildren = allkerbalchildren.OrderByDescending(o => Convert.ToInt32(o.Value)).ToList();
-                    foreach(KerbalProperty p in allkerbalchildren)
+                    crewReferences = crewReferences.OrderByDescending(o => Convert.ToInt32(o.Value)).ToList();
+                    foreach(KerbalProperty p in crewReferences)
                     {
                         // The crew value is a position in the FLIGHTSTATE child list, so removing
                         // an entry shifts every later crew reference in every vessel down by one.
@@ -171,7 +171,7 @@ namespace KerbalSaveLibrary.Control
                     }
                     // The vessel was at position i before its crew entries were removed. Assuming
                     // they all came before it, it now sits at i minus the number removed.
-                    Flight._kerbalChildren.Remove(Flight._kerbalChildren[(i-allkerbalchildren.Count)]);
+                    Flight._kerbalChildren.Remove(Flight._kerbalChildren[(i-crewReferences.Count)]);
                     return true; 
                 }
                 
@@ -323,9 +323,8 @@ namespace KerbalSaveLibrary.Control
             // properties or this throws.
             var universe = Flight.Properties[1].Value;
             var vesselPart = _vessel._kerbalChildren.Where(o => o.Type.Equals("VESSEL")).Single();
-            var kerbalchildren = KerbalSaveWorld._kerbalChildren.Where(o => o.Type == "FLIGHTSTATE").Single()._kerbalChildren.Where(o => o.Type == "CREW").ToList();
             // modify the import file...
-            List<KerbalProperty> allkerbalchildren = new List<KerbalProperty>();
+            List<KerbalProperty> crewReferences = new List<KerbalProperty>();
             foreach (var tree in vesselPart._kerbalChildren) {
                 if (tree.Type.Equals("PART"))
                 {
@@ -333,7 +332,7 @@ namespace KerbalSaveLibrary.Control
                     {
                         if (prop.Key.Equals("crew"))
                         {
-                            allkerbalchildren.Add(prop);
+                            crewReferences.Add(prop);
                         }
                     }
                 }
@@ -347,22 +346,21 @@ namespace KerbalSaveLibrary.Control
                 }
             }
             // Crew references are taken in crew index order, the order their blocks are inserted.
-            allkerbalchildren = allkerbalchildren.OrderBy(o => Convert.ToInt32(o.Value)).ToList();
-            int result = allkerbalchildren.Count;
-            int count = kerbalchildren.Count;
+            crewReferences = crewReferences.OrderBy(o => Convert.ToInt32(o.Value)).ToList();
+            int count = Flight._kerbalChildren.Count(o => o.Type == "CREW");
             // Crew blocks in the import file are matched by position, and one is inserted
             // once for each crew reference that equals its index.
-            List<KerbalTreeStructure> tmp= _vessel._kerbalChildren.Where(o => o.Type == "CREW").ToList();
-            for(int i=0;i<tmp.Count; i++)
+            List<KerbalTreeStructure> importedCrew = _vessel._kerbalChildren.Where(o => o.Type == "CREW").ToList();
+            for(int i=0;i<importedCrew.Count; i++)
             {
-                foreach(var prop in allkerbalchildren)
+                foreach(var prop in crewReferences)
                 {
                     if (prop.Value.Equals(Convert.ToString(i)))
                     {
                         // Imported crew are inserted right after the existing CREW
                         // entries, so each takes a contiguous index from the old crew
                         // count upward.
-                        Flight._kerbalChildren.Insert(count, tmp[i]);
+                        Flight._kerbalChildren.Insert(count, importedCrew[i]);
                         count++;
                     }
                 }
@@ -377,15 +375,15 @@ namespace KerbalSaveLibrary.Control
                     {
                         if (prop.Key.Equals("crew"))
                         {
-                            foreach (var kProp in allkerbalchildren)
+                            foreach (var kProp in crewReferences)
                             {
                                 if (prop.Value.Equals(kProp.Value))
                                 {
                                     // Each crew reference is rewritten to its block's new
                                     // index: the first new index plus its place in index
                                     // order. With 4 existing crew and parts listing crew 1
-                                    // then 0, count is 6 and result is 2, giving 5 and 4.
-                                    prop.Value=(count - result + allkerbalchildren.IndexOf(prop)).ToString();
+                                    // then 0, count is 6 with 2 references, giving 5 and 4.
+                                    prop.Value=(count - crewReferences.Count + crewReferences.IndexOf(prop)).ToString();
                                     break; 
                                 }
                             }
@@ -396,9 +394,8 @@ namespace KerbalSaveLibrary.Control
             Flight._kerbalChildren.Add(vesselPart);
             // Success is judged by finding a FLIGHTSTATE vessel whose string form equals the
             // imported one.
-            var temp3 = Flight._kerbalChildren.Where(o => o.Type == "VESSEL").ToList();
             bool contains = false;
-            foreach (var child in temp3)
+            foreach (var child in Flight._kerbalChildren.Where(o => o.Type == "VESSEL"))
             {
                 if (child.ToString().Equals(vesselPart.ToString()))
                 {
