@@ -171,7 +171,7 @@ namespace KerbalSaveLibrary.Control
                     }
                     // The vessel was at position i before its crew entries were removed. Assuming
                     // they all came before it, it now sits at i minus the number removed.
-                    Flight._kerbalChildren.Remove(Flight._kerbalChildren[(i-crewReferences.Count)]);
+                    Flight._kerbalChildren.RemoveAt(i - crewReferences.Count);
                     return true; 
                 }
                 
@@ -184,7 +184,6 @@ namespace KerbalSaveLibrary.Control
             return vessel;
         }
         public bool ReplaceVessel(KerbalTreeStructure _oldVessel, KerbalTreeStructure _newVessel) {
-            KerbalTreeStructure temp;
             try
             {
                 // The new structure (or the one VESSEL of a FLIGHTSTATE) takes the place of the
@@ -194,8 +193,8 @@ namespace KerbalSaveLibrary.Control
                     _newVessel = _newVessel._kerbalChildren.Where(o => o.Type.Equals("VESSEL")).Single();
                 }
                 var Flight = KerbalSaveWorld._kerbalChildren.Where(o => o.Type == "FLIGHTSTATE").Single();
-                temp = Flight._kerbalChildren.Where(o => o.Properties[0].Value.Equals(_oldVessel.Properties[0].Value)).Single();
-                Flight._kerbalChildren[Flight._kerbalChildren.IndexOf(temp)] = _newVessel;
+                var worldVessel = Flight._kerbalChildren.Where(o => o.Properties[0].Value.Equals(_oldVessel.Properties[0].Value)).Single();
+                Flight._kerbalChildren[Flight._kerbalChildren.IndexOf(worldVessel)] = _newVessel;
             }
             catch
             {
