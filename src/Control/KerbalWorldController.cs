@@ -291,11 +291,11 @@ namespace KerbalSaveLibrary.Control
             }
         }
 
-        private static bool CheckForCollision(List<KeyValuePair<string, string>> worldUIDs, string CheckUID, List<KeyValuePair<string, string>> replacementUIDS)
+        private static bool CheckForCollision(List<KeyValuePair<string, string>> takenUIDs, string CheckUID, List<KeyValuePair<string, string>> replacementUIDS)
         {
-            // find if world exists UID collision 
-            foreach (var wUID in worldUIDs) {
-                if (CheckUID.Equals(wUID.Value)) {
+            // find if a taken UID of the world or the vessel collides
+            foreach (var takenUID in takenUIDs) {
+                if (CheckUID.Equals(takenUID.Value)) {
                     return true;
                 }
             }
