@@ -11,9 +11,9 @@ namespace KerbalSaveLibrary.Data
         private static int totalcount;
         private static int treeLevelDepth;
 
-        private static KerbalTreeStructure ReadRecursive(StreamReader filestream, KerbalTreeStructure parent, int totalCount)
+        private static KerbalTreeStructure ReadRecursive(StreamReader filestream, KerbalTreeStructure parent, int startLine)
         {
-            int lineCount = totalCount;
+            int lineCount = startLine;
             string line;
             string previousLine = "";
             KerbalTreeStructure node = null;
