@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml.Linq;
 
 namespace KerbalSaveLibrary.Data
@@ -12,9 +11,7 @@ namespace KerbalSaveLibrary.Data
         public void readXMLPath (string path)
         {
             XElement xmlElements = XElement.Load(path);
-            var elems = from el in xmlElements.Elements("description")
-                        select el;
-            foreach (var el in elems)
+            foreach (var el in xmlElements.Elements("description"))
             {
                 // The key is the text of the first child element and the value that of the last.
                 string key = ((XElement)el.FirstNode).Value;
